@@ -47,7 +47,7 @@ namespace Common.CQRSNancyServiceInfrastructure
                 {
                     foreach (var notifier in notifiers)
                     {
-                        await ((CommandMessageNotifier<DomainCommand>)notifier).SendNotification(c);
+                        await ((dynamic)notifier).SendNotification((dynamic)c);
                     }
                 }
             }

@@ -2,6 +2,7 @@ using Common.ServiceInfrastructure;
 using Common.ServiceInfrastructure.ConfigurationParts;
 using Common.ServiceInfrastructure.Logging;
 using Common.ServiceInfrastructure.Service;
+using Common.Support.JsonConversion;
 using Nancy;
 using Nancy.Bootstrapper;
 using Nancy.Configuration;
@@ -48,6 +49,8 @@ namespace Common.NancyServiceInfrastructure
 			base.ConfigureApplicationContainer(container);
 			container.Register(_processorRegistrar);
 			container.Register(_processorRegistrationConfiguration);
+			container.Register<IServiceRegistrar>(_processorRegistrar);
+			container.Register<IServiceRegistrationConfiguration>(_processorRegistrationConfiguration);
 			container.Register<JsonSerializer, CustomJsonSerializer>().AsSingleton();
 			container.Register<IStatusCodeHandler, InternalServerErrorHandler>();
 		}
@@ -100,16 +103,16 @@ namespace Common.NancyServiceInfrastructure
 			
 			string indexName = "error-" + ServiceName;
 			var er = new ElasticClient(new ConnectionSettings(_elasticSearchUri));
-			IExistsResponse indexExists = null;
+			ExistsResponse indexExists = null;
 			try
 			{
-				indexExists = er.IndexExists(new IndexExistsRequest(indexName));
+				indexExists = er.Indices.Exists(new IndexExistsRequest(indexName));
 			}
 			catch { }
 
 			if (indexExists == null || !indexExists.Exists)
 			{
-				er.CreateIndex(indexName, index => index.Mappings(ms => ms.Map<ErrorResponseLogEntry>(x => x.AutoMap())));
+				er.Indices.Create(indexName, index => index.Mappings(ms => ms.Map<ErrorResponseLogEntry>(x => x.AutoMap())));
 			}
 
 			er.Index(errorResponseLogEntry, idx => idx.Index(indexName));
@@ -138,16 +141,16 @@ namespace Common.NancyServiceInfrastructure
 
 				string indexName = "error-" + ServiceName;
 				var er = new ElasticClient(new ConnectionSettings(_elasticSearchUri));
-				IExistsResponse indexExists = null;
+				ExistsResponse indexExists = null;
 				try
 				{
-					indexExists = er.IndexExists(new IndexExistsRequest(indexName));
+					indexExists = er.Indices.Exists(new IndexExistsRequest(indexName));
 				}
 				catch { }
 
 				if (indexExists == null || !indexExists.Exists)
 				{
-					er.CreateIndex(indexName, index => index.Mappings(ms => ms.Map<ErrorResponseLogEntry>(x => x.AutoMap())));
+					er.Indices.Create(indexName, index => index.Mappings(ms => ms.Map<ErrorResponseLogEntry>(x => x.AutoMap())));
 				}
 				er.Index(errorResponseLogEntry, idx => idx.Index(indexName));
 			}
@@ -190,16 +193,16 @@ namespace Common.NancyServiceInfrastructure
 			};
 			string indexName = ServiceName;
 			var er = new ElasticClient(new ConnectionSettings(_elasticSearchUri));
-			IExistsResponse indexExists = null;
+			ExistsResponse indexExists = null;
 			try
 			{
-				indexExists = er.IndexExists(new IndexExistsRequest(indexName));
+				indexExists = er.Indices.Exists(new IndexExistsRequest(indexName));
 			}
 			catch { }
 
 			if (indexExists == null || !indexExists.Exists)
 			{
-				er.CreateIndex(indexName, index => index.Mappings(ms => ms.Map<ServiceRequestLogEntry>(x => x.AutoMap())));
+				er.Indices.Create(indexName, index => index.Mappings(ms => ms.Map<ServiceRequestLogEntry>(x => x.AutoMap())));
 			}
 
 			er.Index(requestLogEntry, idx => idx.Index(indexName));

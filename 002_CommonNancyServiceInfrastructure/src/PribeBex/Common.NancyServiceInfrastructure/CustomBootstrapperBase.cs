@@ -89,17 +89,17 @@ namespace Common.NancyServiceInfrastructure
                 };
                 var indexName = $"error-{ServiceName}";
                 var client = new ElasticClient(new ConnectionSettings(ElasticSearchUri));
-                IExistsResponse existsResponse = null;
+                ExistsResponse existsResponse = null;
                 try
                 {
-                    existsResponse = client.IndexExists(new IndexExistsRequest(indexName));
+                    existsResponse = client.Indices.Exists(new IndexExistsRequest(indexName));
                 }
                 catch
                 {
                 }
                 if (existsResponse == null || !existsResponse.Exists)
                 {
-                    client.CreateIndex(indexName,
+                    client.Indices.Create(indexName,
                         index => index.Mappings(ms => ms.Map<ErrorResponseLogEntry>(x => x.AutoMap())));
                 }
                 client.Index(err, idx => idx.Index(indexName));
@@ -144,17 +144,17 @@ namespace Common.NancyServiceInfrastructure
             };
             var indexName = ServiceName;
             var client = new ElasticClient(new ConnectionSettings(ElasticSearchUri));
-            IExistsResponse existsResponse = null;
+            ExistsResponse existsResponse = null;
             try
             {
-                existsResponse = client.IndexExists(new IndexExistsRequest(indexName));
+                existsResponse = client.Indices.Exists(new IndexExistsRequest(indexName));
             }
             catch
             {
             }
             if (existsResponse == null || !existsResponse.Exists)
             {
-                client.CreateIndex(indexName,
+                client.Indices.Create(indexName,
                     index => index.Mappings(ms => ms.Map<ServiceRequestLogEntry>(x => x.AutoMap())));
             }
             client.Index(req, idx => idx.Index(indexName));
@@ -175,17 +175,17 @@ namespace Common.NancyServiceInfrastructure
             };
             var indexName = $"error-{ServiceName}";
             var client = new ElasticClient(new ConnectionSettings(ElasticSearchUri));
-            IExistsResponse existsResponse = null;
+            ExistsResponse existsResponse = null;
             try
             {
-                existsResponse = client.IndexExists(new IndexExistsRequest(indexName));
+                existsResponse = client.Indices.Exists(new IndexExistsRequest(indexName));
             }
             catch
             {
             }
             if (existsResponse == null || !existsResponse.Exists)
             {
-                client.CreateIndex(indexName,
+                client.Indices.Create(indexName,
                     index => index.Mappings(ms => ms.Map<ErrorResponseLogEntry>(x => x.AutoMap())));
             }
             client.Index(err, idx => idx.Index(indexName));

@@ -1,0 +1,6 @@
+namespace Common.CQRS.Base
+{
+    public abstract class DomainCommand
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Common.ServiceInfrastructure.ConfigurationParts
+{
+    public interface IProcessorRegistrationConfiguration : IServiceRegistrationConfiguration
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Common.ServiceInfrastructure.Service
+{
+    public interface IProcessorRegistrar : IServiceRegistrar
+    {
+    }
+}

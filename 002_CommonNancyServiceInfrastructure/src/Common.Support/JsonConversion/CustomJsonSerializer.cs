@@ -1,0 +1,8 @@
+using Newtonsoft.Json;
+
+namespace Common.Support.JsonConversion
+{
+    public class CustomJsonSerializer : JsonSerializer
+    {
+    }
+}

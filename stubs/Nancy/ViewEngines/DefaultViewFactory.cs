@@ -1,0 +1,7 @@
+// Stand-in for Nancy: only what this project calls. Views are not rendered.
+namespace Nancy.ViewEngines
+{
+    public class DefaultViewFactory : IViewFactory
+    {
+    }
+}
