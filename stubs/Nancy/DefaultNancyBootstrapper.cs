@@ -81,10 +81,11 @@ namespace Nancy
 
         private async Task<Response> Dispatch(NancyContext context)
         {
+            var path = context.Request.Path.TrimEnd('/');
             var routes = _moduleTypes
                 .Select(type => (NancyModule)_container.Resolve(type))
                 .SelectMany(module => module.Routes.Select(route => (Module: module, Route: route)))
-                .Where(pair => string.Equals(pair.Route.Path, context.Request.Path.TrimEnd('/'), StringComparison.OrdinalIgnoreCase))
+                .Where(pair => string.Equals(pair.Route.Path, path, StringComparison.OrdinalIgnoreCase))
                 .ToList();
             var match = routes.FirstOrDefault(pair => pair.Route.Method == context.Request.Method);
             if (match.Module == null)
