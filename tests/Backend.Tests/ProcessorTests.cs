@@ -20,7 +20,7 @@ namespace Backend.Tests
                 var response = await service.Client.GetAsync("/throwmockexception/Exception");
                 Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
                 Assert.Equal("test-processor, 3.0.0", (string)JObject.Parse(await response.Content.ReadAsStringAsync())["Source"]);
-                Assert.Contains("TEST Exception Message", (string)(await service.Search("error-test-processor"))[0]["stackTrace"]);
+                Assert.Contains("TEST Exception Message", (string)Assert.Single(await service.Search("error-test-processor"))["stackTrace"]);
             }
         }
     }

@@ -51,9 +51,8 @@ namespace Backend.Tests
             {
                 await service.Client.GetAsync("/throwmockexception/Exception");
 
-                var entries = await service.Search("error-test-service");
-                Assert.Equal(2, entries.Count);
-                Assert.All(entries, entry => Assert.Contains("TEST Exception Message", (string)entry["stackTrace"]));
+                var entry = Assert.Single(await service.Search("error-test-service"));
+                Assert.Contains("TEST Exception Message", (string)entry["stackTrace"]);
             }
         }
 

@@ -74,6 +74,7 @@ namespace Backend.Tests
                 Assert.Equal(friendlyMessage, (string)error["FriendlyMessage"]);
                 Assert.Equal($"GET {service.Client.BaseAddress}throwmockexception/{exception}", (string)error["Request"]);
                 Assert.Equal("test-service, 2.0.0", (string)error["Source"]);
+                Assert.All(new[] { "Trace", "MachineName", "RequestParameterValue" }, name => Assert.Null((string)error[name]));
             }
         }
 

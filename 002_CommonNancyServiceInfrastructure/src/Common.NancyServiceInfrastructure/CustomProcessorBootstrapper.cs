@@ -37,7 +37,7 @@ namespace Common.NancyServiceInfrastructure
 
 		public override void Configure(INancyEnvironment environment)
 		{
-			environment.AddValue(new DiagnosticsConfiguration(true, "<diagnostics-password>", "dash", "VDSDash", 5, CryptographyConfiguration.Default)); //this enables the diagnostics URL and also the DIAGNOSTICS-SESSION
+			environment.AddValue(new DiagnosticsConfiguration(true, Environment.GetEnvironmentVariable("NANCY_DIAGNOSTICS_PASSWORD"), "dash", "VDSDash", 5, CryptographyConfiguration.Default)); //this enables the diagnostics URL and also the DIAGNOSTICS-SESSION
 															   //this below enables logging when pipelines are called
 			environment.AddValue(new TraceConfiguration(enabled: true, displayErrorTraces: false));
 
@@ -115,7 +115,6 @@ namespace Common.NancyServiceInfrastructure
 				er.Indices.Create(indexName, index => index.Mappings(ms => ms.Map<ErrorResponseLogEntry>(x => x.AutoMap())));
 			}
 
-			er.Index(errorResponseLogEntry, idx => idx.Index(indexName));
 			er.Index(errorResponseLogEntry, idx => idx.Index(indexName).Id(new Id(Guid.NewGuid().ToString())));
 			return null;
 		}

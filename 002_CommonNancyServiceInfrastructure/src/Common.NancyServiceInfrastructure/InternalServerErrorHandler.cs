@@ -60,9 +60,6 @@ namespace Common.NancyServiceInfrastructure
                     DebugMessage = ex.Message,
                     Request = $"{context.Request.Method} {context.Request.Url}",
                     RequestParameterName = string.IsNullOrEmpty(body) ? "No Content" : "Content",
-                    RequestParameterValue = body,
-                    Trace = ex.StackTrace,
-                    MachineName = Environment.MachineName,
                     Timestamp = DateTime.Now,
                     Source = $"{_serviceRegistrationConfiguration?.ServiceName}, {_serviceRegistrationConfiguration?.ServiceVersion}"
                 } ,

@@ -8,8 +8,6 @@ namespace Common.Support.ErrorHandling
         public string DebugMessage { get; set; }
         public string Request { get; set; }
         public string RequestParameterName { get; set; }
-        public string RequestParameterValue { get; set; }
-        public string Trace { get; set; }
         public string MachineName { get; set; }
         public string Source { get; set; }
         public DateTime Timestamp { get; set; }

@@ -25,8 +25,8 @@ namespace Common.NancyServiceInfrastructure
         {
             // Enabled traces, exception details and interactive diagnostics
             environment.AddValue(new Nancy.Diagnostics.DiagnosticsConfiguration(
-                true, "<diagnostics-password>", "dash", "VDSDash", 5,
-                Nancy.Cryptography.CryptographyConfiguration.NoEncryption));
+                true, Environment.GetEnvironmentVariable("NANCY_DIAGNOSTICS_PASSWORD"), "dash", "VDSDash", 5,
+                Nancy.Cryptography.CryptographyConfiguration.Default));
             environment.AddValue(new TraceConfiguration(true, true));
             base.Configure(environment);
         }
@@ -188,7 +188,6 @@ namespace Common.NancyServiceInfrastructure
                 client.Indices.Create(indexName,
                     index => index.Mappings(ms => ms.Map<ErrorResponseLogEntry>(x => x.AutoMap())));
             }
-            client.Index(err, idx => idx.Index(indexName));
             client.Index(err, idx => idx.Index(indexName).Id(Guid.NewGuid().ToString()));
             return null;
         }
