@@ -82,7 +82,7 @@ namespace Common.NancyServiceInfrastructure
                 {
                     Path = context.Request.Path,
                     Method = context.Request.Method,
-                    Parameters = (string)data,
+                    Parameters = data,
                     UserHostAddress = context.Request.UserHostAddress,
                     Timestamp = DateTime.Now,
                     StatusCode = (int)context.Response.StatusCode
@@ -122,10 +122,9 @@ namespace Common.NancyServiceInfrastructure
                     try
                     {
                         var deserializedFormValue = JsonConvert.DeserializeObject<GeoLocation>(formValue.Value);
-                        var formValueType = deserializedFormValue.GetType();
-                        if (formValueType == typeof(GeoLocation) && deserializedFormValue.Latitude != 0)
+                        if (deserializedFormValue.GetType() == typeof(GeoLocation) && deserializedFormValue.Latitude != 0)
                         {
-                            geoLocation = deserializedFormValue as GeoLocation;
+                            geoLocation = deserializedFormValue;
                         }
                     }
                     catch
@@ -137,7 +136,7 @@ namespace Common.NancyServiceInfrastructure
             {
                 Path = context.Request.Path,
                 Method = context.Request.Method,
-                Parameters = (string)context.Parameters?.ToString(),
+                Parameters = context.Parameters?.ToString(),
                 UserHostAddress = context.Request.UserHostAddress,
                 Timestamp = DateTime.Now,
                 GeoLocation = geoLocation
@@ -168,7 +167,7 @@ namespace Common.NancyServiceInfrastructure
             {
                 Path = context.Request.Path,
                 Method = context.Request.Method,
-                Parameters = (string)data,
+                Parameters = data,
                 UserHostAddress = context.Request.UserHostAddress,
                 Timestamp = DateTime.Now,
                 StackTrace = ex.ToString()

@@ -172,7 +172,7 @@ namespace Common.NancyServiceInfrastructure
 						var jItem = JsonConvert.DeserializeObject<GeoLocation>(item.Value);
 						if (jItem.GetType() == typeof(GeoLocation) && jItem.Latitude != 0)
 						{
-							geoLocation = jItem as GeoLocation;
+							geoLocation = jItem;
 						}
 					}
 					catch
