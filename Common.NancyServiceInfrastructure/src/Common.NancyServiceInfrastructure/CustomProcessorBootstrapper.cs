@@ -102,20 +102,20 @@ namespace Common.NancyServiceInfrastructure
 			};
 			
 			string indexName = "error-" + ServiceName;
-			var er = new ElasticClient(new ConnectionSettings(_elasticSearchUri));
+			var client = new ElasticClient(new ConnectionSettings(_elasticSearchUri));
 			ExistsResponse indexExists = null;
 			try
 			{
-				indexExists = er.Indices.Exists(new IndexExistsRequest(indexName));
+				indexExists = client.Indices.Exists(new IndexExistsRequest(indexName));
 			}
 			catch { }
 
 			if (indexExists == null || !indexExists.Exists)
 			{
-				er.Indices.Create(indexName, index => index.Mappings(ms => ms.Map<ErrorResponseLogEntry>(x => x.AutoMap())));
+				client.Indices.Create(indexName, index => index.Mappings(ms => ms.Map<ErrorResponseLogEntry>(x => x.AutoMap())));
 			}
 
-			er.Index(errorResponseLogEntry, idx => idx.Index(indexName).Id(new Id(Guid.NewGuid().ToString())));
+			client.Index(errorResponseLogEntry, idx => idx.Index(indexName).Id(new Id(Guid.NewGuid().ToString())));
 			return null;
 		}
 
@@ -139,19 +139,19 @@ namespace Common.NancyServiceInfrastructure
 				};
 
 				string indexName = "error-" + ServiceName;
-				var er = new ElasticClient(new ConnectionSettings(_elasticSearchUri));
+				var client = new ElasticClient(new ConnectionSettings(_elasticSearchUri));
 				ExistsResponse indexExists = null;
 				try
 				{
-					indexExists = er.Indices.Exists(new IndexExistsRequest(indexName));
+					indexExists = client.Indices.Exists(new IndexExistsRequest(indexName));
 				}
 				catch { }
 
 				if (indexExists == null || !indexExists.Exists)
 				{
-					er.Indices.Create(indexName, index => index.Mappings(ms => ms.Map<ErrorResponseLogEntry>(x => x.AutoMap())));
+					client.Indices.Create(indexName, index => index.Mappings(ms => ms.Map<ErrorResponseLogEntry>(x => x.AutoMap())));
 				}
-				er.Index(errorResponseLogEntry, idx => idx.Index(indexName));
+				client.Index(errorResponseLogEntry, idx => idx.Index(indexName));
 			}
 		}
 
@@ -191,20 +191,20 @@ namespace Common.NancyServiceInfrastructure
 				GeoLocation = geoLocation
 			};
 			string indexName = ServiceName;
-			var er = new ElasticClient(new ConnectionSettings(_elasticSearchUri));
+			var client = new ElasticClient(new ConnectionSettings(_elasticSearchUri));
 			ExistsResponse indexExists = null;
 			try
 			{
-				indexExists = er.Indices.Exists(new IndexExistsRequest(indexName));
+				indexExists = client.Indices.Exists(new IndexExistsRequest(indexName));
 			}
 			catch { }
 
 			if (indexExists == null || !indexExists.Exists)
 			{
-				er.Indices.Create(indexName, index => index.Mappings(ms => ms.Map<ServiceRequestLogEntry>(x => x.AutoMap())));
+				client.Indices.Create(indexName, index => index.Mappings(ms => ms.Map<ServiceRequestLogEntry>(x => x.AutoMap())));
 			}
 
-			er.Index(requestLogEntry, idx => idx.Index(indexName));
+			client.Index(requestLogEntry, idx => idx.Index(indexName));
 			return null;
 		}
 	}
